@@ -20,7 +20,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evvoto.Mobile.Core.XamarinForms.Controls
 {
-    [XamlFilePath("Controls/Entry/EntryUnderlined.xaml")]
     public partial class EntryUnderlined : ReactiveContentView<EntryUnderlinedViewModel>
     {
         #region dependency properties

@@ -13,6 +13,7 @@ using Evvoto.Mobile.Core.Interfaces;
 using Evvoto.Mobile.Core.XamarinForms.Controls;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using Splat;
 using Xamarin.Forms;
 
 namespace Evvoto.Mobile.Core.XamarinForms.Controls
@@ -45,9 +46,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             Canvas = new SKCanvasView();
             Content = Canvas;
             
-            // The resource lookup runs during construction, using whatever Source holds at that
-            // point.
-            SetBitmap();
+            // Source is still empty during construction; the lookup runs once it is set.
+            if (Source != null)
+                SetBitmap();
             
             Canvas.PaintSurface += CanvasOnPaintSurface;
 

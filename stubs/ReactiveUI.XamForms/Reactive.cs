@@ -1,0 +1,96 @@
+// Stand-in for ReactiveUI.XamForms: pages and views that carry a typed ViewModel kept equal to
+// their BindingContext, and the activation fetcher that ReactiveUI loads from this assembly by name
+// so that WhenActivated runs: a page is active between Appearing and Disappearing, a view while it
+// has a parent.
+#pragma warning disable CA2255
+using System;
+using System.Reactive.Linq;
+using System.Reflection;
+using ReactiveUI;
+using Xamarin.Forms;
+
+namespace ReactiveUI.XamForms
+{
+    public class ReactiveContentPage<TViewModel> : ContentPage, IViewFor<TViewModel> where TViewModel : class
+    {
+        public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(nameof(ViewModel),
+            typeof(TViewModel), typeof(ReactiveContentPage<TViewModel>), propertyChanged: (b, o, n) => b.BindingContext = n);
+
+        public TViewModel ViewModel
+        {
+            get => (TViewModel) GetValue(ViewModelProperty);
+            set => SetValue(ViewModelProperty, value);
+        }
+
+        object IViewFor.ViewModel
+        {
+            get => ViewModel;
+            set => ViewModel = (TViewModel) value;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            ViewModel = BindingContext as TViewModel;
+        }
+    }
+
+    public class ReactiveContentView<TViewModel> : ContentView, IViewFor<TViewModel> where TViewModel : class
+    {
+        public static readonly BindableProperty ViewModelProperty = BindableProperty.Create(nameof(ViewModel),
+            typeof(TViewModel), typeof(ReactiveContentView<TViewModel>), propertyChanged: (b, o, n) => b.BindingContext = n);
+
+        public TViewModel ViewModel
+        {
+            get => (TViewModel) GetValue(ViewModelProperty);
+            set => SetValue(ViewModelProperty, value);
+        }
+
+        object IViewFor.ViewModel
+        {
+            get => ViewModel;
+            set => ViewModel = (TViewModel) value;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            ViewModel = BindingContext as TViewModel;
+        }
+    }
+
+    public class ActivationForViewFetcher : IActivationForViewFetcher
+    {
+        public int GetAffinityForView(Type view) =>
+            typeof(Page).GetTypeInfo().IsAssignableFrom(view.GetTypeInfo()) ||
+            typeof(View).GetTypeInfo().IsAssignableFrom(view.GetTypeInfo()) ? 10 : 0;
+
+        public IObservable<bool> GetActivationForView(IActivatableView view)
+        {
+            if (view is Page page)
+            {
+                return Observable.Merge(
+                        Observable.FromEventPattern(h => page.Appearing += h, h => page.Appearing -= h).Select(_ => true),
+                        Observable.FromEventPattern(h => page.Disappearing += h, h => page.Disappearing -= h).Select(_ => false))
+                    .DistinctUntilChanged();
+            }
+
+            var element = (Element) view;
+            return Observable.FromEventPattern<System.ComponentModel.PropertyChangedEventHandler, System.ComponentModel.PropertyChangedEventArgs>(
+                    h => element.PropertyChanged += h, h => element.PropertyChanged -= h)
+                .Where(e => e.EventArgs.PropertyName == nameof(Element.Parent))
+                .Select(_ => element.Parent != null)
+                .StartWith(element.Parent != null)
+                .DistinctUntilChanged();
+        }
+    }
+
+    // ReactiveUI keeps its registration interface internal, so the fetcher is registered when this
+    // assembly loads.
+    public static class Registrations
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        public static void Register() =>
+            Splat.Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+    }
+}
