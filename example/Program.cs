@@ -179,10 +179,6 @@ namespace Example
             Console.WriteLine($"  back: top is {Top.GetType().Name}");
 
             Console.WriteLine("== User interactions");
-            var answer = await detail.UserInteraction.Handle(new Evvoto.Mobile.Core.Interactions.InteractionRequest
-            {
-                InteractionType = Evvoto.Mobile.Core.Interactions.InteractionType.Confirm, Title = "Leave?", Ok = "Yes", Cancel = "No"
-            }).Catch(Observable.Return(false));
             var menuAnswer = await menu.UserInteraction.Handle(new Evvoto.Mobile.Core.Interactions.InteractionRequest
             {
                 InteractionType = Evvoto.Mobile.Core.Interactions.InteractionType.Confirm, Title = "Order?", Ok = "Yes", Cancel = "No"

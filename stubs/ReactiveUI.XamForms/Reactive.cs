@@ -1,9 +1,11 @@
 // Stand-in for ReactiveUI.XamForms: pages and views that carry a typed ViewModel kept equal to
 // their BindingContext, and the activation fetcher that ReactiveUI loads from this assembly by name
 // so that WhenActivated runs: a page is active between Appearing and Disappearing, a view while it
-// has a parent.
+// has a parent. ReactiveUI's main-thread scheduler is set to the Xamarin.Forms main thread.
 #pragma warning disable CA2255
 using System;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reflection;
 using ReactiveUI;
@@ -85,12 +87,39 @@ namespace ReactiveUI.XamForms
         }
     }
 
-    // ReactiveUI keeps its registration interface internal, so the fetcher is registered when this
-    // assembly loads.
+    // The Xamarin.Forms main thread as Rx's main-thread scheduler: work goes through
+    // Device.BeginInvokeOnMainThread, after the due time by Device.StartTimer.
+    public class XamarinDispatcherScheduler : LocalScheduler
+    {
+        public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
+        {
+            var work = new SingleAssignmentDisposable();
+            void Run() => Device.BeginInvokeOnMainThread(() =>
+            {
+                if (!work.IsDisposed)
+                    work.Disposable = action(this, state);
+            });
+            if (dueTime <= TimeSpan.Zero)
+                Run();
+            else
+                Device.StartTimer(dueTime, () =>
+                {
+                    Run();
+                    return false;
+                });
+            return work;
+        }
+    }
+
+    // ReactiveUI keeps its registration interface internal, so the fetcher and the main-thread
+    // scheduler are registered when this assembly loads.
     public static class Registrations
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
-        public static void Register() =>
+        public static void Register()
+        {
             Splat.Locator.CurrentMutable.Register(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+            RxApp.MainThreadScheduler = new XamarinDispatcherScheduler();
+        }
     }
 }

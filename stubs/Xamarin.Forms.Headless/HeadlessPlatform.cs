@@ -26,6 +26,9 @@ namespace Xamarin.Forms.Headless
 
         private static bool _initialized;
 
+        private static readonly PropertyInfo PlatformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled");
+
         public static void Init()
         {
             if (_initialized)
@@ -61,6 +64,9 @@ namespace Xamarin.Forms.Headless
                     return;
                 shown?.SendDisappearing();
                 shown = top;
+                // A platform enables the page it shows; pending alerts of that page go out then.
+                if (shown != null)
+                    PlatformEnabled.SetValue(shown, true);
                 shown?.SendAppearing();
             }
 
