@@ -139,6 +139,11 @@ namespace Example
             ((IWebViewController) popupWeb).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, null, "https://example.org/allergens", WebNavigationResult.Success));
             await Task.Delay(1600);
             Console.WriteLine($"  loader after the page loaded: {loader.IsVisible}");
+            var popupAnswer = await ((FullScreenWebViewModel) popup.BindingContext).UserInteraction.Handle(new Evvoto.Mobile.Core.Interactions.InteractionRequest
+            {
+                InteractionType = Evvoto.Mobile.Core.Interactions.InteractionType.Alert, Title = "Allergens updated", Cancel = "OK"
+            });
+            Console.WriteLine($"  popup alert answered {popupAnswer}; alert shown: {HeadlessPlatform.Alerts.Last()}");
             await nav.Back();
 
             Console.WriteLine("== JudoWeb");
@@ -188,9 +193,9 @@ namespace Example
 
         private static SKColor Pixel(View control, int x, int y)
         {
-            control.Layout(new Rectangle(0, 0, control.WidthRequest > 0 ? control.WidthRequest : 40, control.HeightRequest > 0 ? control.HeightRequest : 40));
-            var canvas = control is SKCanvasView c ? c : control.LogicalChildren.OfType<SKCanvasView>().FirstOrDefault()
-                ?? ((Layout) ((ContentView) control).Content).Children.OfType<SKCanvasView>().First();
+            // Headless: no renderer lays the control out, so its canvas is given the control's size.
+            var canvas = control as SKCanvasView ?? (SKCanvasView) ((ContentView) control).Content;
+            canvas.Layout(new Rectangle(0, 0, control.WidthRequest > 0 ? control.WidthRequest : 40, control.HeightRequest > 0 ? control.HeightRequest : 40));
             return canvas.Snapshot.GetPixel(x, y);
         }
 
@@ -217,15 +222,15 @@ namespace Example
             Console.WriteLine($"  PageShadow top {Pixel(shadow, 30, 2)}, bottom {Pixel(shadow, 30, 34)}");
             var loyalty = new LoyaltyContainer { MainColor = Color.Green, BorderColor = Color.Yellow, BorderWidth = 2, WidthRequest = 20, HeightRequest = 20 };
             var loyaltyCanvas = Find<SKCanvasView>(loyalty, "CanvasBackground");
-            loyalty.Layout(new Rectangle(0, 0, 20, 20));
+            loyaltyCanvas.Layout(new Rectangle(0, 0, 20, 20));
             Console.WriteLine($"  LoyaltyContainer centre {loyaltyCanvas.Snapshot.GetPixel(30, 30)}, ring {loyaltyCanvas.Snapshot.GetPixel(30, 2)}");
             var progress = new OfferProgress { FromCount = 3, ToCount = 6, BehindColor = Color.Black, FrontColor = Color.Red, FillColor = Color.White, WidthRequest = 40, HeightRequest = 40 };
             var ring = Find<SKCanvasView>(progress, "Ring");
-            progress.Layout(new Rectangle(0, 0, 40, 40));
+            ring.Layout(new Rectangle(0, 0, 40, 40));
             Console.WriteLine($"  OfferProgress 3/6: right side {ring.Snapshot.GetPixel(115, 60)}, left side {ring.Snapshot.GetPixel(5, 60)}, centre {ring.Snapshot.GetPixel(60, 60)}");
             var circle = new MyAccountCircleDetail { CircleColor = Color.Purple };
             var circleCanvas = Find<SKCanvasView>(circle, "Circle");
-            circle.Layout(new Rectangle(0, 0, 20, 20));
+            circleCanvas.Layout(new Rectangle(0, 0, 20, 20));
             Console.WriteLine($"  MyAccountCircleDetail centre {circleCanvas.Snapshot.GetPixel(30, 30)}");
 
             Console.WriteLine("== Other controls");
