@@ -112,8 +112,9 @@ namespace ReactiveUI.XamForms
     }
 
     // ReactiveUI keeps its registration interface internal, so the fetcher and the main-thread
-    // scheduler are registered when this assembly loads.
-    public static class Registrations
+    // scheduler are registered when this assembly loads. Not named Registrations: ReactiveUI
+    // creates a type of that name in each platform assembly it finds.
+    public static class ModuleRegistration
     {
         [System.Runtime.CompilerServices.ModuleInitializer]
         public static void Register()
