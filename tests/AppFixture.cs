@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Evvoto.Mobile.Core.Interfaces;
 using Evvoto.Mobile.Core.XamarinForms;
 using Example;
@@ -41,6 +43,14 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
         {
             canvas.Layout(new Rectangle(0, 0, w, h));
             return canvas.Snapshot.GetPixel(x, y);
+        }
+
+        /// <summary>Waits up to 2 s for what the UI does after an animation or a command.</summary>
+        public static async Task WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 20 && !condition(); i++)
+                await Task.Delay(100);
+            Assert.True(condition());
         }
     }
 

@@ -24,13 +24,6 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Math.Abs(actual.Red - expected.Red) <= tolerance && Math.Abs(actual.Green - expected.Green) <= tolerance &&
             Math.Abs(actual.Blue - expected.Blue) <= tolerance && Math.Abs(actual.Alpha - expected.Alpha) <= tolerance;
 
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 20 && !condition(); i++)
-                await Task.Delay(100);
-            Assert.True(condition());
-        }
-
         /// <summary>Answers focus requests as a platform would, so Focus/Unfocus change IsFocused.</summary>
         private static T GrantFocus<T>(T element) where T : VisualElement
         {

@@ -25,13 +25,6 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
 
         private static string Url(WebView view) => ((UrlWebViewSource) view.Source).Url;
 
-        private static async Task WaitFor(Func<bool> condition)
-        {
-            for (var i = 0; i < 20 && !condition(); i++)
-                await Task.Delay(100);
-            Assert.True(condition());
-        }
-
         /// <summary>Runs the page's back tap and checks that the navigation went back.</summary>
         private async Task TapBack(Page page)
         {
