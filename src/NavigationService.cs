@@ -251,18 +251,20 @@ namespace Evvoto.Mobile.Core.XamarinForms
 
             // When the current MainPage's navigation stack holds no pages, Back rebuilds the shell
             // instead of popping.
+            Page popped = null;
             if (_navigator.NavigationStack.Count == 0)
             {
                 await SetShell();
             }
             else
             {
-                await _navigator.PopAsync(animated);
+                popped = await _navigator.PopAsync(animated);
             }
 
-            // The newest recorded view model is disposed and removed after either branch. After
-            // SetShell the list has just been cleared, so nothing more happens.
-            if (DisposableStack.Any())
+            // The newest recorded view model is disposed and removed only when a page was popped.
+            // After SetShell the list has just been cleared, and a root page that could not be
+            // popped keeps its view model.
+            if (popped != null && DisposableStack.Any())
             {
                 var vm = DisposableStack.Last();
                 vm.Dispose();

@@ -69,6 +69,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.Equal(3, Depth);
             Assert.True(own.IsDisposed);
             Assert.False(given.IsDisposed);
+
+            var root = (BaseViewModel) _app.App.MainPage.Navigation.NavigationStack[0].BindingContext;
+            await Nav.Back();
+            await Nav.Back();
+            await Nav.Back();
+            Assert.Equal(1, Depth);
+            Assert.False(root.IsDisposed);
         }
 
         [Fact]
@@ -104,6 +111,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
 
             await Nav.Back();
             Assert.IsType<ProfileView>(shell.Navigation.NavigationStack.Last());
+            Assert.False(profile.IsDisposed);
 
             profile.ReadyToGoBack = true;
             await Nav.Back();
