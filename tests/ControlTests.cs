@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Evvoto.Mobile.Core.ViewModel;
 using Evvoto.Mobile.Core.XamarinForms.Controls;
@@ -52,6 +54,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.Equal(SKColors.Blue, canvas.Snapshot.GetPixel(30, 80));
             Assert.Equal(SKColors.Lime, canvas.Snapshot.GetPixel(30, 2));
             Assert.Equal(SKColor.Empty, canvas.Snapshot.GetPixel(2, 110));
+            Assert.Equal(new Size(16, 16), new Icon().Measure(double.PositiveInfinity, double.PositiveInfinity).Request);
         }
 
         [Fact]
@@ -65,6 +68,27 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
 
             image.Aspect = Aspect.Fill;
             Assert.Equal(SKColors.Blue, canvas.Snapshot.GetPixel(30, 30));
+        }
+
+        [Fact]
+        public async Task ImageRepaintsOnlyWhileItHasAParent()
+        {
+            var image = new Controls.Image { Source = "logo.png" };
+            var canvas = Canvas(image);
+            canvas.Layout(new Rectangle(0, 0, 20, 20));
+            var host = new ContentView { Content = image };
+            var paints = 0;
+            canvas.PaintSurface += (sender, args) => paints++;
+            await WaitFor(() => paints > 0);
+
+            host.Content = null;
+            await Task.Delay(300);
+            paints = 0;
+            await Task.Delay(200);
+            Assert.Equal(0, paints);
+
+            host.Content = image;
+            await WaitFor(() => paints > 0);
         }
 
         [Fact]
@@ -94,6 +118,10 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.True(gradient.IsTouching);
             ((ISKCanvasViewController) canvas).OnTouch(new SKTouchEventArgs(1, SKTouchAction.Released, SKPoint.Empty, false));
             Assert.False(gradient.IsTouching);
+            var wheel = new SKTouchEventArgs(1, SKTouchAction.WheelChanged, SKPoint.Empty, false);
+            ((ISKCanvasViewController) canvas).OnTouch(wheel);
+            Assert.False(gradient.IsTouching);
+            Assert.False(wheel.Handled);
         }
 
         [Fact]
@@ -130,6 +158,10 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.Equal(SKColors.Yellow, canvas.Snapshot.GetPixel(30, 2));
             Assert.Equal(SKColor.Empty, canvas.Snapshot.GetPixel(1, 1));
             Assert.IsType<Label>(Find<Grid>(loyalty, "MainContainer").Children.Single());
+            loyalty.DataTemplate = new DataTemplate(typeof(BoxView));
+            Assert.IsType<BoxView>(Find<Grid>(loyalty, "MainContainer").Children.Single());
+            loyalty.DataTemplate = null;
+            Assert.Empty(Find<Grid>(loyalty, "MainContainer").Children);
 
             ((TapGestureRecognizer) loyalty.GestureRecognizers[0]).SendTapped(loyalty);
             Assert.Equal("card", parameter);
@@ -160,6 +192,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.Equal(SKColors.Black, ring.Snapshot.GetPixel(5, 60));
             Assert.Equal(SKColors.White, ring.Snapshot.GetPixel(60, 60));
             Assert.Equal("3", Find<Span>(progress, "FromText").Text);
+
+            progress.FromCount = 0;
+            Assert.Equal(SKColors.Black, ring.Snapshot.GetPixel(115, 60));
         }
 
         [Fact]
@@ -217,14 +252,14 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
         public void LocationControlShowsTheSelectedSiteAndRunsCommandOnTap()
         {
             var vm = new LocationControlViewModel { Selected = "Leeds" };
-            var ran = false;
-            var location = Activate(new LocationControl { ViewModel = vm, Command = new Command(() => ran = true) });
+            object parameter = null;
+            var location = Activate(new LocationControl { ViewModel = vm, Command = new Command(p => parameter = p), CommandParameter = "site" });
 
             vm.Selected = "York";
             ((TapGestureRecognizer) location.GestureRecognizers[0]).SendTapped(location);
 
             Assert.Equal("York", Find<Label>(location, "Selected").Text);
-            Assert.True(ran);
+            Assert.Equal("site", parameter);
         }
 
         [Fact]
@@ -247,6 +282,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             ((TapGestureRecognizer) control.GestureRecognizers[0]).SendTapped(control);
             Assert.Equal(EntryState.Focused, vm.State);
             Assert.True(entry.IsFocused);
+
+            var focusedHandlers = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
+            int Handlers() => ((Delegate) focusedHandlers.GetValue(entry)).GetInvocationList().Length;
+            var handlers = Handlers();
+            control.BindingContext = new EntryUnderlinedViewModel();
+            control.BindingContext = vm;
+            Assert.Equal(handlers, Handlers());
         }
 
         [Fact]
@@ -268,6 +310,10 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             var label = Find<Label>(control, "ValidationLabel");
             control.ValidationText = "Required";
             await WaitFor(() => label.Text == "Required" && label.Opacity == 1);
+            control.ValidationText = "";
+            control.ValidationText = "Too short";
+            await Task.Delay(300);
+            await WaitFor(() => label.Text == "Too short" && label.Opacity == 1);
 
             var next = GrantFocus(new Entry());
             control.Next = next;
@@ -276,14 +322,18 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
         }
 
         [Fact]
-        public void EntryDateUnderlinedWritesThePickedDateClearsWithTheBinAndShowsValidation()
+        public async Task EntryDateUnderlinedWritesThePickedDateClearsWithTheBinAndShowsValidation()
         {
             var vm = new EntryUnderlinedViewModel();
             var control = Activate(new EntryDateUnderlined { ViewModel = vm });
             var badge = Find<VisualElement>(control, "ValidationContainer");
             var tick = Find<Icon>(control, "ValidationTick");
+            var picker = Find<DatePicker>(control, "DatePicker");
 
-            Find<DatePicker>(control, "DatePicker").Date = new DateTime(2000, 2, 1);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            picker.Date = new DateTime(2000, 2, 1);
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal("01/02/2000", vm.Text);
             Assert.True(badge.IsVisible);
             Assert.Equal(Icons.Bin, tick.Source);
@@ -296,6 +346,23 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             vm.Validation = EntryValidation.Valid;
             Assert.True(badge.IsVisible);
             Assert.Equal(Icons.Tick, tick.Source);
+
+            var label = Find<Label>(control, "ValidationLabel");
+            control.ValidationText = "Required";
+            await WaitFor(() => label.Text == "Required" && label.Opacity == 1);
+            control.ValidationText = "";
+            control.ValidationText = "Too old";
+            await Task.Delay(300);
+            await WaitFor(() => label.Text == "Too old" && label.Opacity == 1);
+
+            var opened = 0;
+            picker.FocusChangeRequested += (sender, args) => opened++;
+            control.BindingContext = new EntryUnderlinedViewModel();
+            control.BindingContext = vm;
+            GrantFocus(entry).Focus();
+            await WaitFor(() => opened > 0);
+            await Task.Delay(200);
+            Assert.Equal(1, opened);
         }
     }
 }

@@ -103,6 +103,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
         public static readonly BindableProperty NextProperty = BindableProperty.Create(nameof(Next),
             typeof(VisualElement), typeof(EntryDateUnderlined), null, BindingMode.OneWayToSource, null, NextPropertyChanged);
 
+        /// <summary>
+        /// The WhenActivated registration of the current binding context; a new context replaces it.
+        /// </summary>
+        private IDisposable _activation;
+
         public EntryDateUnderlined() : base() {
             InitializeComponent();
         }
@@ -117,7 +122,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
             }
 
             // Each subscription is handed to d so that it is disposed when the view deactivates.
-            this.WhenActivated(d => {
+            // The previous context's registration is disposed, so only one block stays active.
+            _activation?.Dispose();
+            _activation = this.WhenActivated(d => {
                 // Two-way binding: a date written into the Entry, or a cleared Entry, flows back
                 // to the view model's Text.
                 d(this.Bind(ViewModel, vm => vm.Text, v => v.Entry.Text));
@@ -189,14 +196,15 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
         }
 
         /// <summary>
-        /// Formats the picker date into the Entry with the view model's DateFormat, which also
+        /// Formats the picker date into the Entry with the view model's DateFormat and the
+        /// invariant culture that the focus pipeline parses it back with, which also
         /// updates the view model's Text through the two-way binding. It then shows the badge as a
         /// tomato bin icon whose tap clears the text. Only the icon and its colour change; the
         /// background keeps the fill from the last SetupValidation. The bin stays until Validation
         /// changes value again.
         /// </summary>
         private void ConfigureValidationClear() {
-            Entry.Text = DatePicker.Date.ToString(ViewModel.DateFormat);
+            Entry.Text = DatePicker.Date.ToString(ViewModel.DateFormat, CultureInfo.InvariantCulture);
             ValidationContainer.IsVisible = true;
             ValidationTick.Source = Icons.Bin;
             ValidationTick.Color = Color.Tomato;
@@ -301,20 +309,25 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
         }
 
         /// <summary>
-        /// The text is assigned only after any awaited fade finishes. When a shown message is
-        /// cleared, the label fades to 0 and is then emptied. When an empty label gets a message,
-        /// it is reset to opacity 0 and faded in before the text is set. When one message replaces
-        /// another, neither branch runs and the text swaps at once.
+        /// When a shown message is cleared, the label fades to 0 and is then emptied, unless a new
+        /// message arrived during the fade: that one is faded back in and kept. When an empty
+        /// label gets a message, it is reset to opacity 0, given the text and faded in. When one
+        /// message replaces another, neither branch runs and the text swaps at once.
         /// </summary>
         private async void SetupValidationMessage(string message) {
             if (string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(ValidationLabel.Text)) {
                 await ValidationLabel.FadeTo(0, 250);
+                if (message != ValidationText) {
+                    await ValidationLabel.FadeTo(1, 250);
+                    return;
+                }
             }
 
             // A fade-out leaves the label at opacity 0, which is why opacity is reset here before
             // fading back in.
             if (!string.IsNullOrEmpty(message) && string.IsNullOrEmpty(ValidationLabel.Text)) {
                 ValidationLabel.Opacity = 0;
+                ValidationLabel.Text = message;
                 await ValidationLabel.FadeTo(1, 250);
             }
 
@@ -332,8 +345,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
         }
 
         /// <summary>
-        /// Valid shows a tick on ValidatorColor, Invalid shows a close icon on dark red (RGB 128,
-        /// 0, 0), and Empty hides the badge. Any other enum value leaves the badge as it was.
+        /// Valid shows a white tick on ValidatorColor, Invalid shows a white close icon on dark red
+        /// (RGB 128, 0, 0), undoing the tomato bin, and Empty hides the badge. Any other enum value leaves the badge as it was.
         /// </summary>
         private void SetupValidation() {
             switch (Validation) {
@@ -341,11 +354,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
                     ValidationContainer.IsVisible = true;
                     ValidationBackground.FillColor = ValidatorColor;
                     ValidationTick.Source = Icons.Tick;
+                    ValidationTick.Color = Color.White;
                     break;
                 case EntryValidation.Invalid:
                     ValidationContainer.IsVisible = true;
                     ValidationBackground.FillColor = Color.FromRgb(128, 0, 0);
                     ValidationTick.Source = Icons.CloseSquared;
+                    ValidationTick.Color = Color.White;
                     break;
                 case EntryValidation.Empty:
                     ValidationContainer.IsVisible = false;

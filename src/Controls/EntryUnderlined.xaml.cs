@@ -129,20 +129,26 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
         /// <summary>
         /// This is async void, so the property setter does not wait for it. Clearing a shown
-        /// message fades the label out while the old text is still visible, then blanks it. A first
-        /// message fades in from 0 over 250 ms while the text is still empty, and the text appears
-        /// only afterwards. Swapping one non-empty message for another skips both fades and
-        /// replaces the text at once.
+        /// message fades the label out while the old text is still visible, then blanks it, unless
+        /// a new message arrived during the fade: that one is faded back in and kept. A first
+        /// message is set and fades in from 0 over 250 ms. Swapping one non-empty message for
+        /// another skips both fades and replaces the text at once.
         /// </summary>
         private async void SetupValidationMessage(string message)
         {
             if (string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(ValidationLabel.Text))
             {
                 await ValidationLabel.FadeTo(0, 250);
+                if (message != ValidationText)
+                {
+                    await ValidationLabel.FadeTo(1, 250);
+                    return;
+                }
             }
             if (!string.IsNullOrEmpty(message) && string.IsNullOrEmpty(ValidationLabel.Text))
             {
                 ValidationLabel.Opacity = 0;
+                ValidationLabel.Text = message;
                 await ValidationLabel.FadeTo(1, 250);
             }
 
@@ -204,6 +210,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         }
         #endregion
 
+        /// <summary>
+        /// The WhenActivated registration of the current binding context; a new context replaces it.
+        /// </summary>
+        private IDisposable _activation;
+
         public EntryUnderlined()
         {
             InitializeComponent();
@@ -212,12 +223,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         {
             base.OnBindingContextChanged();
 
-            // WhenActivated is registered only for a non-null context. Its bindings and
-            // subscriptions are collected through d, so they are disposed when the view
-            // deactivates.
+            // WhenActivated is registered only for a non-null context, in place of the previous
+            // context's registration. Its bindings and subscriptions are collected through d, so
+            // they are disposed when the view deactivates.
             if (BindingContext != null)
             {
-                this.WhenActivated(d =>
+                _activation?.Dispose();
+                _activation = this.WhenActivated(d =>
                 {
                     // These bind the view model directly to child views, not to the control's
                     // Text, Placeholder or Title properties, so values set on those properties are
@@ -256,7 +268,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             }
 
             // This runs on every binding-context change, including to null, outside the
-            // WhenActivated block.
+            // WhenActivated block, so the handler is taken off before it is added again.
+            Entry.PropertyChanging -= Entry_PropertyChanging;
             Entry.PropertyChanging += Entry_PropertyChanging;
         }
 

@@ -1,9 +1,9 @@
 /*
  * Draws a rounded rectangle filled with a two-colour linear gradient and tracks in a bindable flag
  * whether it is being touched. A single SKCanvasView is both the drawn surface and the touch
- * source. Changes to the colours, corner radius and division call InvalidateSurface, which leads
- * to CanvasOnPaintSurface. That method rebuilds the gradient shader from the current property
- * values on the paint object held by the view and fills the whole surface.
+ * source. Changes to the colours, corner radius, direction and division call InvalidateSurface,
+ * which leads to CanvasOnPaintSurface. That method rebuilds the gradient shader from the current
+ * property values on the paint object held by the view and fills the whole surface.
  */
 using System;
 using SkiaSharp;
@@ -19,7 +19,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         /// </summary>
         private SKCanvasView _canvas;
         /// <summary>
-        /// Created once and reused for every paint; only its Shader is replaced on each redraw.
+        /// Created once and reused for every paint; only its Shader is replaced on each redraw, and
+        /// each paint's shader is released once it has been drawn.
         /// </summary>
         private SKPaint _gradientPaint;
 
@@ -40,7 +41,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
         /// <summary>
         /// Any press, move or enter sets IsTouching and any release, cancel or exit clears it, so
-        /// bindings can follow a finger down/up cycle; any other action type throws.
+        /// bindings can follow a finger down/up cycle. A mouse wheel leaves it as it is and the
+        /// event unhandled; any other action type throws.
         /// </summary>
         private void CanvasOnTouch(object sender, SKTouchEventArgs e)
         {
@@ -56,6 +58,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
                 case SKTouchAction.Exited:
                     IsTouching = false;
                     break;
+                case SKTouchAction.WheelChanged:
+                    return;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
@@ -107,7 +111,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
         public static readonly BindableProperty GradientDirectionProperty = BindableProperty.Create(
             nameof(GradientDirection),
-            typeof(GradientDirection), typeof(GradientView), GradientDirection.Default, BindingMode.TwoWay);
+            typeof(GradientDirection), typeof(GradientView), GradientDirection.Default, BindingMode.TwoWay,
+            propertyChanged: GradientDirectionChanged);
 
         public GradientDirection GradientDirection
         {
@@ -160,8 +165,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             var cornerRadius = (float) (density * CornerRadius.Left);
             // Stops {Division, 1} with Clamp: before Division the colour is solid StartColor, then
             // it blends to EndColor at the end point, e.g. Division 0.4 blends over the last 60%.
-            _gradientPaint.Shader =
+            using var shader =
                 SKShader.CreateLinearGradient(start, end, colors, new[] {Division, 1f}, SKShaderTileMode.Clamp);
+            _gradientPaint.Shader = shader;
 
             canvas.DrawRoundRect(new SKRect(0, 0, info.Width, info.Height), cornerRadius, cornerRadius, _gradientPaint);
         }
@@ -182,6 +188,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         }
         
         private static void DivisionChanged(BindableObject bindable, object oldvalue, object newvalue)
+        {
+            ((GradientView) bindable)._canvas.InvalidateSurface();
+        }
+
+        private static void GradientDirectionChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
             ((GradientView) bindable)._canvas.InvalidateSurface();
         }

@@ -27,6 +27,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             Canvas = new SKCanvasView();
             Content = Canvas;
             Canvas.PaintSurface += CanvasOnPaintSurface;
+            // The Size callback runs only on a change, so the default size is requested here.
+            HeightRequest = Size;
+            WidthRequest = Size;
         }
 
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(string),
@@ -134,6 +137,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             var name = "Evvoto.Mobile.Core.XamarinForms.Resources." + newvalue;
             using (var stream = assembly.GetManifestResourceStream(name))
             {
+                Bitmap?.Dispose();
                 Bitmap = SKBitmap.Decode(stream);
                 Canvas.InvalidateSurface();
             }

@@ -4,8 +4,8 @@
  * locator, supplies the assembly used to look up resources. Source changes decode the resource
  * into Bitmap; Aspect changes are turned into an ImageStretch value; alignment and colour changes
  * only ask for a repaint. A timer started in the constructor also invalidates the canvas about
- * every 33 ms for as long as it runs, so the surface is repainted continuously whether or not
- * anything changed.
+ * every 33 ms while the control has a parent, so the surface is repainted continuously whether or
+ * not anything changed; it stops once the control is removed and starts again when it is put back.
  */
 using System;
 using System.IO;
@@ -37,6 +37,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         /// </summary>
         private SKPaint Paint = new SKPaint() { IsAntialias = true };
 
+        /// <summary>
+        /// True while the repaint timer runs.
+        /// </summary>
+        private bool _repainting = true;
+
         public Image()
         {
             // Requires an IAppService registered in Splat before any Image is created, since its
@@ -52,12 +57,25 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             
             Canvas.PaintSurface += CanvasOnPaintSurface;
 
-            Device.StartTimer(TimeSpan.FromSeconds(0.03333333507180214), () =>
+            Device.StartTimer(TimeSpan.FromSeconds(0.03333333507180214), Repaint);
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent != null && !_repainting)
             {
-                Canvas.InvalidateSurface();
-                // Returning true keeps the timer repeating; false would stop it after one tick.
-                return true;
-            });
+                _repainting = true;
+                Device.StartTimer(TimeSpan.FromSeconds(0.03333333507180214), Repaint);
+            }
+        }
+
+        private bool Repaint()
+        {
+            Canvas.InvalidateSurface();
+            // Returning true keeps the timer repeating; once the control has no parent it returns
+            // false, so the timer stops and no longer holds the control.
+            return _repainting = Parent != null;
         }
 
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(
@@ -140,6 +158,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
                         $"{Source.GetName()} does not exists on current App or is not an EmbeddedResource");
                 }
                  
+                Bitmap?.Dispose();
                 Bitmap = SKBitmap.Decode(stream);
             }
 

@@ -49,7 +49,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 		private void TapGestureRecognizer_OnTapped(object sender, EventArgs e)
 		{
 			// The null-conditional call makes a tap do nothing when no command is bound.
-			Command?.Execute(null);
+			Command?.Execute(CommandParameter);
 		}
 
 		public Style IconStyle

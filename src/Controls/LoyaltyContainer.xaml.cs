@@ -3,8 +3,9 @@
  * second colour, and runs Command with CommandParameter when tapped. Size changes keep the canvas
  * square at the smaller side. Changes to the border width, either colour or the template force a
  * repaint through AnyPropertyChanged. A new template is turned into a view, sized to the canvas's
- * current requested size and added to MainContainer. Painting reads the bindable properties on
- * every pass, so it shows whatever values are current when the surface is invalidated.
+ * current requested size and put in MainContainer in place of the previous one. Painting reads
+ * the bindable properties on every pass, so it shows whatever values are current when the surface
+ * is invalidated.
  */
 using System;
 using System.Windows.Input;
@@ -78,9 +79,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
 		private void SetContent()
 		{
-			// The template's result is cast to View, so the template must produce a View. A null
-			// template yields null, and then nothing is added.
+			// The template's result is cast to View, so the template must produce a View. The
+			// previous template's view is removed first; a null template yields null, and then
+			// nothing is added.
 			var view = (View) DataTemplate?.CreateContent();
+			MainContainer.Children.Clear();
 			if (view != null)
 			{
 				view.HeightRequest = CanvasBackground.HeightRequest;

@@ -178,8 +178,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 					row++;
 				}
 				// A star-height row is added whenever the current row index goes past the defined
-				// rows, so all weeks share the height evenly.
-				if (row + 1 > Calendar.RowDefinitions.Count)
+				// rows, so all weeks share the height evenly; a Sunday on the last day opens none.
+				if (row + 1 > Calendar.RowDefinitions.Count && i < days)
 				{
 					Calendar.RowDefinitions.Add(new RowDefinition
 					{

@@ -160,13 +160,17 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
         private void Setup()
         {
-            // The angle is recomputed only while FromCount is positive; otherwise the previous
-            // value stays. For example, FromCount 3 of ToCount 9 gives 360 / 9 * 3 = 120 degrees.
+            // The angle is recomputed while FromCount is positive and is 0 otherwise. For
+            // example, FromCount 3 of ToCount 9 gives 360 / 9 * 3 = 120 degrees.
             // If ToCount is 0, the result is infinite and the clamp in the paint handler limits
             // it.
             if (FromCount > 0)
             {
                 _percentage = (float)(360.0 / ToCount * FromCount);
+            }
+            else
+            {
+                _percentage = 0f;
             }
 
             // Invalidating schedules a PaintSurface event, and that is where the new angle is
@@ -199,7 +203,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
                 canvas.DrawCircle(newCenter, radius, behindPaint);
             }
 
-            SKPaint paint = new SKPaint
+            using SKPaint paint = new SKPaint
             {
                 Style = SKPaintStyle.Fill,
                 Color = FrontColor.ToSKColor(),

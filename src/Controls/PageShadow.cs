@@ -99,11 +99,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
                 // Uses the surface's pixel height, not layout units.
                 var gradientEnd = new SKPoint(0, info.Height);
                 // Clamp fills the area above the Division stop with StartColor.
-                paint.Shader = SKShader.CreateLinearGradient(gradientStart, gradientEnd, colors, new []{Division,1}, SKShaderTileMode.Clamp);
+                using var shader = SKShader.CreateLinearGradient(gradientStart, gradientEnd, colors, new []{Division,1}, SKShaderTileMode.Clamp);
+                paint.Shader = shader;
 
                 // The inner blur softens the rectangle's edges inward, and a larger Sigma gives a
                 // wider fade.
-                paint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Inner, Sigma);
+                using var blur = SKMaskFilter.CreateBlur(SKBlurStyle.Inner, Sigma);
+                paint.MaskFilter = blur;
                 canvas.DrawRect(info.Rect,paint);
                 }
         }

@@ -28,15 +28,16 @@ namespace Evvoto.Mobile.Core.XamarinForms.Views
             this.WhenActivated(d =>
             {
                 // This runs again whenever Load or AppName changes, so a new AppName loads a new
-                // list; the Where drops emissions until both are set.
-                this.WhenAnyValue(
+                // list; the Where drops emissions until both are set. Like the bindings, it is
+                // released on deactivation.
+                d(this.WhenAnyValue(
                         v => v.ViewModel.Load,
                         v => v.ViewModel.AppName,
                         (command, site) => new { Command = command, Site = site }
                     )
                     .Where(x => x.Command != null && !string.IsNullOrEmpty(x.Site))
                     .Select(x => GetMenu(x.Site))
-                    .InvokeCommand(ViewModel.Load);
+                    .InvokeCommand(ViewModel.Load));
                 
                 d(this.BindCommand(ViewModel, vm => vm.Back, v => v.TapBack));
 
