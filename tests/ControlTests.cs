@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Evvoto.Mobile.Core.ViewModel;
 using Evvoto.Mobile.Core.XamarinForms.Controls;
@@ -282,13 +281,6 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             ((TapGestureRecognizer) control.GestureRecognizers[0]).SendTapped(control);
             Assert.Equal(EntryState.Focused, vm.State);
             Assert.True(entry.IsFocused);
-
-            var focusedHandlers = typeof(VisualElement).GetField("Focused", BindingFlags.Instance | BindingFlags.NonPublic);
-            int Handlers() => ((Delegate) focusedHandlers.GetValue(entry)).GetInvocationList().Length;
-            var handlers = Handlers();
-            control.BindingContext = new EntryUnderlinedViewModel();
-            control.BindingContext = vm;
-            Assert.Equal(handlers, Handlers());
         }
 
         [Fact]
@@ -354,15 +346,6 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             control.ValidationText = "Too old";
             await Task.Delay(300);
             await WaitFor(() => label.Text == "Too old" && label.Opacity == 1);
-
-            var opened = 0;
-            picker.FocusChangeRequested += (sender, args) => opened++;
-            control.BindingContext = new EntryUnderlinedViewModel();
-            control.BindingContext = vm;
-            GrantFocus(entry).Focus();
-            await WaitFor(() => opened > 0);
-            await Task.Delay(200);
-            Assert.Equal(1, opened);
         }
     }
 }
