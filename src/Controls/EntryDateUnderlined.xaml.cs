@@ -346,7 +346,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls {
 
         /// <summary>
         /// Valid shows a white tick on ValidatorColor, Invalid shows a white close icon on dark red
-        /// (RGB 128, 0, 0), undoing the tomato bin, and Empty hides the badge. Any other enum value leaves the badge as it was.
+        /// (RGB 128, 0, 0), undoing the tomato bin, and Empty hides the badge. Any other enum
+        /// value leaves the badge as it was.
         /// </summary>
         private void SetupValidation() {
             switch (Validation) {

@@ -42,6 +42,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         /// </summary>
         private bool _repainting = true;
 
+        private static readonly TimeSpan RepaintInterval = TimeSpan.FromSeconds(0.03333333507180214);
+
         public Image()
         {
             // Requires an IAppService registered in Splat before any Image is created, since its
@@ -57,7 +59,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             
             Canvas.PaintSurface += CanvasOnPaintSurface;
 
-            Device.StartTimer(TimeSpan.FromSeconds(0.03333333507180214), Repaint);
+            Device.StartTimer(RepaintInterval, Repaint);
         }
 
         protected override void OnParentSet()
@@ -66,7 +68,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             if (Parent != null && !_repainting)
             {
                 _repainting = true;
-                Device.StartTimer(TimeSpan.FromSeconds(0.03333333507180214), Repaint);
+                Device.StartTimer(RepaintInterval, Repaint);
             }
         }
 
