@@ -43,6 +43,17 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             return view;
         }
 
+        /// <summary>Shows a message, then clears it and sets another during the fade-out: the new one must stay shown.</summary>
+        private static async Task ReplaceTheMessageDuringItsFadeOut(Label label, Action<string> setMessage)
+        {
+            setMessage("Required");
+            await WaitFor(() => label.Text == "Required" && label.Opacity == 1);
+            setMessage("");
+            setMessage("Too short");
+            await Task.Delay(300);
+            await WaitFor(() => label.Text == "Too short" && label.Opacity == 1);
+        }
+
         [Fact]
         public void IconTintsTheIconAndDrawsFillAndOutline()
         {
@@ -299,13 +310,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             vm.Validation = EntryValidation.Normal;
             Assert.False(badge.IsVisible);
 
-            var label = Find<Label>(control, "ValidationLabel");
-            control.ValidationText = "Required";
-            await WaitFor(() => label.Text == "Required" && label.Opacity == 1);
-            control.ValidationText = "";
-            control.ValidationText = "Too short";
-            await Task.Delay(300);
-            await WaitFor(() => label.Text == "Too short" && label.Opacity == 1);
+            await ReplaceTheMessageDuringItsFadeOut(Find<Label>(control, "ValidationLabel"), message => control.ValidationText = message);
 
             var next = GrantFocus(new Entry());
             control.Next = next;
@@ -339,13 +344,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Tests
             Assert.True(badge.IsVisible);
             Assert.Equal(Icons.Tick, tick.Source);
 
-            var label = Find<Label>(control, "ValidationLabel");
-            control.ValidationText = "Required";
-            await WaitFor(() => label.Text == "Required" && label.Opacity == 1);
-            control.ValidationText = "";
-            control.ValidationText = "Too old";
-            await Task.Delay(300);
-            await WaitFor(() => label.Text == "Too old" && label.Opacity == 1);
+            await ReplaceTheMessageDuringItsFadeOut(Find<Label>(control, "ValidationLabel"), message => control.ValidationText = message);
         }
     }
 }
