@@ -67,7 +67,7 @@ namespace Evvoto.Mobile.Core.XamarinForms
 
         #endregion
         
-        #region ，Constructor
+        #region Constructor
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NavigationService"/>
@@ -397,15 +397,15 @@ namespace Evvoto.Mobile.Core.XamarinForms
                     // A null top entry lets the pop go ahead without any check.
                     if (lastView == null) return;
                     
-                    var vmType = lastView.BindingContext;
+                    var viewModel = lastView.BindingContext;
                     
                     // IForbiddenCanBack is resolved from the locator on every pop. Matching is by
                     // exact runtime type, so subclasses of a listed type are not blocked.
-                    var isForbidden = Locator.Current.GetService<IForbiddenCanBack>().Types.Any(t => t == vmType.GetType());
+                    var isForbidden = Locator.Current.GetService<IForbiddenCanBack>().Types.Any(t => t == viewModel.GetType());
                     
-                    if(vmType is BaseUserViewModel isInteraction)
+                    if(viewModel is BaseUserViewModel userViewModel)
                     {
-                        if(isForbidden && !isInteraction.ReadyToGoBack)
+                        if(isForbidden && !userViewModel.ReadyToGoBack)
                         {
                             args.Cancel();
                         }
