@@ -50,10 +50,10 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             nameof(RingWidth), typeof(double), typeof(OfferProgress), 3.0, BindingMode.OneWay, null, AnyPropertyChanged);
 
 	    /// <summary>
-	    /// Holds a sweep angle in degrees from 0 to 360, not a percentage; RingOnPaintSurface reads
-	    /// it when it draws.
+	    /// Sweep angle of the progress wedge in degrees, from 0 to 360; RingOnPaintSurface reads it
+	    /// when it draws.
 	    /// </summary>
-	    private float _percentage = 0.0f;
+	    private float _sweepAngle = 0.0f;
 
 		public OfferProgress()
 		{
@@ -166,11 +166,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             // it.
             if (FromCount > 0)
             {
-                _percentage = (float)(360.0 / ToCount * FromCount);
+                _sweepAngle = (float)(360.0 / ToCount * FromCount);
             }
             else
             {
-                _percentage = 0f;
+                _sweepAngle = 0f;
             }
 
             // Invalidating schedules a PaintSurface event, and that is where the new angle is
@@ -191,7 +191,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             // canvas.
             var minLength = Math.Min(info.Height, info.Width);
             var radius = minLength / 2f;
-            var newCenter =
+            var center =
                 new SKPoint(info.Width / 2f, info.Height / 2f);
 
             using (SKPaint behindPaint = new SKPaint())
@@ -200,7 +200,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
                 behindPaint.Color = BehindColor.ToSKColor();
                 behindPaint.IsAntialias = true;
 
-                canvas.DrawCircle(newCenter, radius, behindPaint);
+                canvas.DrawCircle(center, radius, behindPaint);
             }
 
             using SKPaint paint = new SKPaint
@@ -220,11 +220,11 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             SKRect rect = new SKRect(left, top, right, bottom);
             using (SKPath path = new SKPath())
             {
-                path.MoveTo(newCenter);
+                path.MoveTo(center);
                 // The path starts at the centre and the arc begins at -90 degrees, which is 12
                 // o'clock, then sweeps clockwise; Close adds the line back to the centre to form a
                 // wedge. The sweep is capped just below a full turn.
-                path.ArcTo(rect, -90, _percentage > 359.99 ? 359.99f : _percentage, false);
+                path.ArcTo(rect, -90, _sweepAngle > 359.99 ? 359.99f : _sweepAngle, false);
                 path.Close();
 
                 canvas.DrawPath(path, paint);
@@ -233,13 +233,13 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
             // RingWidth is scaled by display density to get pixels; for example, 3 at density 2
             // leaves a ring 6 pixels wide between this disc and the outer edge.
             var fillCircleRadius = (radius - (float)(RingWidth * DeviceDisplay.MainDisplayInfo.Density));
-            using (SKPaint behindPaint = new SKPaint())
+            using (SKPaint fillPaint = new SKPaint())
             {
-                behindPaint.Style = SKPaintStyle.Fill;
-                behindPaint.Color = FillColor.ToSKColor();
-                behindPaint.IsAntialias = true;
+                fillPaint.Style = SKPaintStyle.Fill;
+                fillPaint.Color = FillColor.ToSKColor();
+                fillPaint.IsAntialias = true;
 
-                canvas.DrawCircle(newCenter, fillCircleRadius, behindPaint);
+                canvas.DrawCircle(center, fillCircleRadius, fillPaint);
             }
         }
 
