@@ -67,12 +67,12 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
 		private static void SelectedChange(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var bookcalendar = (MenuCalendar)bindable;
+			var menuCalendar = (MenuCalendar)bindable;
 			// A Selected set to the default DateTime clears the highlight on every day view in the
 			// grid.
-			if (bookcalendar.Selected == default)
+			if (menuCalendar.Selected == default)
 			{
-				foreach (var view in bookcalendar!.Calendar.Children)
+				foreach (var view in menuCalendar.Calendar.Children)
 				{
 					((MenuCalendarDay)view).IsSelected = false;
 				}
@@ -99,30 +99,30 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 				typeof(int), typeof(MenuCalendar), 0, BindingMode.OneWay, null, DayChanged);
 		private static void DayChanged(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var bookcalendar = (MenuCalendar)bindable;
+			var menuCalendar = (MenuCalendar)bindable;
 			// The old day is looked up in the current Days list. After a month change that list
 			// already holds the new month's views, so the lookup deselects the view with the same
 			// day number there.
 			if (oldvalue != null && (int)oldvalue > 0)
 			{
-				var view = bookcalendar!.Days.FirstOrDefault(x => x.Day == (int)oldvalue);
+				var view = menuCalendar.Days.FirstOrDefault(x => x.Day == (int)oldvalue);
 				if(view != null)
 				{
-					view!.IsSelected = false;
-					bookcalendar.SetSelectedDate();
+					view.IsSelected = false;
+					menuCalendar.SetSelectedDate();
 				}
 			}
 			if(newvalue != null && (int)newvalue > 0)
 			{				
-				var view = bookcalendar!.Days.FirstOrDefault(x => x.Day == (int)newvalue);
+				var view = menuCalendar.Days.FirstOrDefault(x => x.Day == (int)newvalue);
 				if(view != null)
 				{
-					view!.IsSelected = true;
-					bookcalendar.SetSelectedDate();
+					view.IsSelected = true;
+					menuCalendar.SetSelectedDate();
 				}
 			}
 			if (newvalue == null)
-				bookcalendar.Selected = default!;
+				menuCalendar.Selected = default;
 		}
 		public int Day
 		{
@@ -135,9 +135,9 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 				typeof(List<MenuCalendarDay>), typeof(MenuCalendar), null, BindingMode.OneWay);
 		private static void MonthChanged(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var bookcalendar = (MenuCalendar)bindable;
-			bookcalendar.ConfigureDays();
-			bookcalendar.SetSelectedDate();
+			var menuCalendar = (MenuCalendar)bindable;
+			menuCalendar.ConfigureDays();
+			menuCalendar.SetSelectedDate();
 		}
 		public List<MenuCalendarDay> Days
 		{
@@ -157,21 +157,21 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 			{
 				var dateTime = new DateTime(Year, Month, i);
 				var day = dateTime.DayOfWeek;
-				var bookCalendar = new MenuCalendarDay
+				var calendarDay = new MenuCalendarDay
 				{
 					Day = i,
 					MenuCalendar = this,
 					DateTime = dateTime
 				};
-				this.Days.Add(bookCalendar);
-				this.Calendar.Children.Add(bookCalendar);
+				this.Days.Add(calendarDay);
+				this.Calendar.Children.Add(calendarDay);
 				// Columns run Monday (0) to Sunday (6). A Sunday moves later days to the next row.
 				// If the 1st is a Wednesday, it sits at column 2 of row 0, the 5th (Sunday) at
 				// column 6, and the 6th at column 0 of row 1.
-				Grid.SetColumn(bookCalendar, GetDay(day));
+				Grid.SetColumn(calendarDay, GetDay(day));
 				if (row > 0)
 				{
-					Grid.SetRow(bookCalendar, row);
+					Grid.SetRow(calendarDay, row);
 				}
 				if (GetDay(day) == 6)
 				{
@@ -205,8 +205,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 		}
 		private static void AnyPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var bookcalendar = (MenuCalendar)bindable;
-			bookcalendar.SetSelectedDate();
+			var menuCalendar = (MenuCalendar)bindable;
+			menuCalendar.SetSelectedDate();
 		}
 
 		private void SetSelectedDate()

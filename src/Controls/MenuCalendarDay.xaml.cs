@@ -32,8 +32,8 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 				propertyChanged: IsSelectedChanged);
 		private static void IsSelectedChanged(BindableObject bindable, object oldvalue, object newvalue)
 		{
-			var calendardDay = (MenuCalendarDay)bindable;
-            calendardDay.DayLabel.TextColor = calendardDay.IsSelected ? Color.White : Color.Black;
+			var calendarDay = (MenuCalendarDay)bindable;
+            calendarDay.DayLabel.TextColor = calendarDay.IsSelected ? Color.White : Color.Black;
 		}
 
 		/// <summary>
@@ -49,12 +49,12 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 				propertyChanged: DateTimeChanged);
 
 		private static void DateTimeChanged(BindableObject bindable, object oldvalue, object newvalue) {
-			var calendardDay = (MenuCalendarDay)bindable;
+			var calendarDay = (MenuCalendarDay)bindable;
 			// The comparison uses only the date part, so today stays enabled whatever the time of
 			// day.
-			calendardDay.IsEnabled = (calendardDay.DateTime.Date >= DateTime.Today);
-			if (!calendardDay.IsEnabled) {
-				calendardDay.DayLabel.TextColor = Color.FromHex("#99000000");
+			calendarDay.IsEnabled = (calendarDay.DateTime.Date >= DateTime.Today);
+			if (!calendarDay.IsEnabled) {
+				calendarDay.DayLabel.TextColor = Color.FromHex("#99000000");
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 			// MenuCalendar must be set; ConfigureDays assigns it for every cell it creates.
 			// Tapping 12 while 5 is selected makes Day 12, and DayChanged deselects 5. Tapping 12
 			// again sets Day to 0, which clears the highlight but leaves Selected unchanged.
-			MenuCalendar!.Day = IsSelected ? (this?.Day ?? 0) : 0;
+			MenuCalendar.Day = IsSelected ? Day : 0;
 		}
     }
 }
