@@ -33,10 +33,10 @@ namespace Evvoto.Mobile.Core.XamarinForms.Views
                 d(this.WhenAnyValue(
                         v => v.ViewModel.Load,
                         v => v.ViewModel.AppName,
-                        (command, site) => new { Command = command, Site = site }
+                        (command, appName) => new { Command = command, AppName = appName }
                     )
-                    .Where(x => x.Command != null && !string.IsNullOrEmpty(x.Site))
-                    .Select(x => GetMenu(x.Site))
+                    .Where(x => x.Command != null && !string.IsNullOrEmpty(x.AppName))
+                    .Select(x => GetMenu(x.AppName))
                     .InvokeCommand(ViewModel.Load));
                 
                 d(this.BindCommand(ViewModel, vm => vm.Back, v => v.TapBack));
@@ -51,12 +51,12 @@ namespace Evvoto.Mobile.Core.XamarinForms.Views
             });
         }
         
-        private List<ApiMenu> GetMenu(string file)
+        private List<ApiMenu> GetMenu(string appName)
         {
             // With AppName "Shop" the resource is
             // Evvoto.Mobile.Core.XamarinForms.Menus.Shop.json; a missing resource gives a null
             // stream, which StreamReader rejects with an exception.
-            using (var stream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"Evvoto.Mobile.Core.XamarinForms.Menus.{file}.json"))
+            using (var stream = GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"Evvoto.Mobile.Core.XamarinForms.Menus.{appName}.json"))
             {
                 using (var reader = new StreamReader(stream))
                 {
