@@ -42,7 +42,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         /// </summary>
         private bool _repainting = true;
 
-        private static readonly TimeSpan RepaintInterval = TimeSpan.FromSeconds(0.03333333507180214);
+        private static readonly TimeSpan RepaintInterval = TimeSpan.FromSeconds(1f / 30);
 
         public Image()
         {

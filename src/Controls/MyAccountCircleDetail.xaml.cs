@@ -87,8 +87,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
         /// </summary>
         private static void CircleColorChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
-            var obj = (MyAccountCircleDetail) bindable;
-            obj.Circle.InvalidateSurface();
+            ((MyAccountCircleDetail) bindable).Circle.InvalidateSurface();
         }
 
         private void CircleOnPaintSurface(object sender, SKPaintSurfaceEventArgs e)

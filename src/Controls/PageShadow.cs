@@ -43,7 +43,7 @@ namespace Evvoto.Mobile.Core.XamarinForms.Controls
 
         }
         public static readonly BindableProperty SigmaProperty = BindableProperty.Create(nameof(Sigma),
-            typeof(float), typeof(PageShadow), (float)1, BindingMode.OneWay,
+            typeof(float), typeof(PageShadow), 1f, BindingMode.OneWay,
             propertyChanged: SigmaChanged);
 
         /// <summary>
