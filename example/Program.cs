@@ -177,7 +177,7 @@ namespace Example
             var detail = (PublicProductDetailViewModel) Top.BindingContext;
             var signedUp = false;
             detail.SignUp.Subscribe(_ => signedUp = true);
-            ((TapGestureRecognizer) Find<TapGestureRecognizer>(Top, "TapSignUp")).Command.Execute(null);
+            Find<TapGestureRecognizer>(Top, "TapSignUp").Command.Execute(null);
             Console.WriteLine($"  opened {Top.GetType().Name} for {detail.Product.Description}, price label '{Find<Label>(Top, "Price").Text}', sign up ran: {signedUp}");
             Find<TapGestureRecognizer>(Top, "TapBack").Command.Execute(null);
             await Task.Delay(100);
